@@ -42,11 +42,11 @@ namespace CalviTia.WebServerSample {
 			}
 			try{
 				string path = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath);
-				string file = null;
+				string file = String.Empty;
 				if ((path + "/").StartsWith(_virtRoot)){
 					file = Path.Combine(_appPath, path.Substring(_virtRoot.Length - 1).TrimStart('/'));
 				}
-				if (file != null && Directory.Exists(file)){
+				if (Directory.Exists(file)){
 					foreach (string doc in _defaultDocs){
 						if (File.Exists(Path.Combine(file, doc))){
 							file = Path.Combine(file, doc);
@@ -54,7 +54,7 @@ namespace CalviTia.WebServerSample {
 						}
 					}
 				}
-				if (file != null && File.Exists(file)){
+				if (File.Exists(file)){
 					byte[] bytes = File.ReadAllBytes(file);
 					ctx.Response.ContentType = MimeMapping.GetMimeMapping(file);
 					ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
