@@ -46,22 +46,18 @@ namespace CalviTia.WebServerSample {
 		{
 			string pass =""; 
 
-			MD5 md5 = System.Security.Cryptography.MD5.Create();
-            byte[] hashedBytes;
-            ASCIIEncoding encoding=new ASCIIEncoding();
-            byte[] bytes = encoding.GetBytes(arg);
-            hashedBytes=md5.ComputeHash(bytes);
+			byte[] hashedBytes = System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.ASCII.GetBytes(arg));
 
 
 			// Two lowercase hex digits per byte give a fixed 32-character string for the 16-byte
 			// digest.
-			foreach (byte b in (Byte[])hashedBytes)
+			foreach (byte b in hashedBytes)
 			{
 				pass += b.ToString("x2");
 
 			}
 
-			return (pass);
+			return pass;
 
 
 		}
