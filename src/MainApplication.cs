@@ -35,7 +35,7 @@ namespace CalviTia.WebServerSample {
 			this.ParseArgs(args);
 
 			// Built from the local date and hour with no zero padding, so 2024-01-05 at 9 gives
-			// "20241159" before the suffix, and the value changes every hour. It is stored but
+			// "2024159" before the suffix, and the value changes every hour. It is stored but
 			// never compared with _hash in this file.
 			_check_hash = Convert.ToString(DateTime.Today.Year)+Convert.ToString(DateTime.Today.Month)+Convert.ToString(DateTime.Today.Day)+Convert.ToString(DateTime.Now.Hour)+"Human Profile";
 
